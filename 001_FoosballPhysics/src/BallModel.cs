@@ -20,10 +20,9 @@ namespace FoosballPhysics
         static long minimumVelocityUpdateTime = 100;
         static long maximumVelocityUpdateTime = 1000;
         /// <summary>
-        /// Static, so every BallModel shares one velocity baseline; constructing any model with a
-        /// BallState resets it for all tracks.
+        /// Each track keeps its own velocity baseline, so a new track leaves the others' alone.
         /// </summary>
-        static BallState lastVelocityUpdateBall = null;
+        BallState lastVelocityUpdateBall = null;
         public BallModel(BallState ball)
         {
             // Copies the state so later edits to the model never reach the caller's sighting
@@ -33,8 +32,7 @@ namespace FoosballPhysics
         }
 
         /// <summary>
-        /// Unlike the other constructor, this one leaves the shared baseline untouched, so
-        /// updatePosition throws if no model was built from a BallState first.
+        /// Unlike the other constructor, this one sets no baseline, so updatePosition throws.
         /// </summary>
         public BallModel(double X, double Y, long T)
         {
