@@ -16,8 +16,8 @@ public class PingTests
         using (Process ping = Process.Start(start))
         {
             ping.StandardInput.Write("300\nabc\n-1\n");
-            string output = ping.StandardOutput.ReadToEnd();
             Assert.True(ping.WaitForExit(20000));
+            string output = ping.StandardOutput.ReadToEnd();
             Assert.Contains("Sending 300 (which is 1 44)", output);
             Assert.Contains("I recieved this: 300 (1 44)", output);
             Assert.Contains("Not a number.", output);
