@@ -108,6 +108,9 @@ namespace CV
                         // Padded to the window's width, so a shorter line overwrites a longer one.
                         DebugOutput = new List<string> { string.Format("CV: {0} ball(s)", found.Count).PadRight(79) };
                         DebugOutput.AddRange(found.Select((p, i) => string.Format("  Ball {0}: ({1,7:0.0}, {2,7:0.0})", i, p.X, p.Y).PadRight(79)));
+                        // Blank lines down to the AI's first row (8) clear what a frame with more balls wrote.
+                        while (DebugOutput.Count < 8 - StartingLine)
+                            DebugOutput.Add(new string(' ', 79));
                     }
                 }
             }
