@@ -18,6 +18,8 @@ namespace SeniorDesignSocketPing {
 			while(true) {
 				Console.Write("Send a number to the AVR: ");
 				string s = Console.ReadLine();
+				if(s == null)
+					return;
 				try {
 					int n = int.Parse(s);
 					if(n == -1)
