@@ -148,10 +148,10 @@ namespace FoosballPhysics
                 lastState = likely.getBallPosition();
                 retval = likely.getBallPosition();
             }
-            if (debug)
+            if (debug && !Console.IsOutputRedirected)
             {
-                // Writes to a fixed console row and moves the cursor back to row 7; this throws
-                // when no console window is attached.
+                // Writes to a fixed console row and moves the cursor back to row 7; skipped when
+                // the output is redirected or no console window is attached, where this throws.
                 Console.SetCursorPosition(0, 15);
                 if (retval == null)
                     Console.Write("Physics Ball Position: null                                                                                   ");

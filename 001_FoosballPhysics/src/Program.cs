@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Threading;
 
 namespace FoosballPhysics
@@ -23,38 +24,43 @@ namespace FoosballPhysics
             fout.WriteLine("-----------------------------------------------------------------");
             // Lines not starting with "ball" still advance the tracker, simulating a frame with no
             // sighting.
-            foreach (string line in File.ReadLines("script.txt"))
+            try
             {
-                bool found_ball = false;
-                double ball_x = 0;
-                double ball_y = 0;
-                string[] parts = line.Split(' ');
-                if (parts[0].Equals("ball"))
+                foreach (string line in File.ReadLines("script.txt"))
                 {
-                    found_ball = true;
-                    // Expects "ball X Y" separated by single spaces; a missing or malformed number
-                    // throws and ends the run.
-                    ball_x = double.Parse(parts[1]);
-                    ball_y = double.Parse(parts[2]);
+                    bool found_ball = false;
+                    double ball_x = 0;
+                    double ball_y = 0;
+                    string[] parts = line.Split(' ');
+                    if (parts[0].Equals("ball"))
+                    {
+                        found_ball = true;
+                        // Expects "ball X Y" separated by single spaces; a missing or malformed number
+                        // throws and ends the run.
+                        ball_x = double.Parse(parts[1], CultureInfo.InvariantCulture);
+                        ball_y = double.Parse(parts[2], CultureInfo.InvariantCulture);
+                    }
+                    if (found_ball)
+                        tracker.AddNewPosition(ball_x, ball_y);
+                    tracker.Step();
+                    BallState retval = tracker.LikelyBallPosition();
+                    fout.WriteLine();
+                    fout.WriteLine("CameraUpdate {0} : {1} {2}", found_ball, found_ball ? ball_x : 0, found_ball ? ball_y : 0);
+                    if (retval != null)
+                        fout.WriteLine("Ball Position {0}", retval);
+                    else
+                        fout.WriteLine("null Ball.");
+                    fout.WriteLine("{0}", tracker);
+                    fout.WriteLine("------------------------------------");
+                    // Sleeps 50 ms per frame because the tracker times sightings by its real
+                    // stopwatch, not by the script.
+                    Thread.Sleep(50);
                 }
-                if (found_ball)
-                    tracker.AddNewPosition(ball_x, ball_y);
-                tracker.Step();
-                BallState retval = tracker.LikelyBallPosition();
-                fout.WriteLine();
-                fout.WriteLine("CameraUpdate {0} : {1} {2}", found_ball, found_ball ? ball_x : 0, found_ball ? ball_y : 0);
-                if (retval != null)
-                    fout.WriteLine("Ball Position {0}", retval);
-                else
-                    fout.WriteLine("null Ball.");
-                fout.WriteLine("{0}", tracker);
-                fout.WriteLine("------------------------------------");
-                // Sleeps 50 ms per frame because the tracker times sightings by its real
-                // stopwatch, not by the script.
-                Thread.Sleep(50);
             }
-            // Skipped if parsing throws, so buffered output can be lost.
-            fout.Close();
+            finally
+            {
+                fout.Close();
+            }
         }
     }
 }
