@@ -51,7 +51,7 @@ namespace FoosballPhysics
         public void step(long cur_time)
         {
             // Time is in milliseconds; 250 ms elapsed gives 0.25 s.
-            double delta_time = ((double)(cur_time - ball.time)) / 1000.0;
+            double delta_time = (cur_time - ball.time) / 1000.0;
             // Skipping steps under 10 ms also leaves ball.time unchanged, so short steps
             // accumulate until one is long enough.
             if (delta_time < 0.01)
@@ -126,7 +126,7 @@ namespace FoosballPhysics
             else if (newBall.time - lastVelocityUpdateBall.time > minimumVelocityUpdateTime)
             {
                 // We should update their velocity...
-                double dT = ((double)(newBall.time - lastVelocityUpdateBall.time)) / 1000.0;
+                double dT = (newBall.time - lastVelocityUpdateBall.time) / 1000.0;
                 // The baseline holds the previous estimate, so moving 60 units over 0.2 s gives
                 // 300 units/s.
                 ball.vX = (newBall.X - lastVelocityUpdateBall.X) / dT;

@@ -85,8 +85,6 @@ namespace IntegratedCV_AI
                 CvInvoke.cvShowImage(bt.DebugWindowName, image);
             }
 
-            long tick = 0;
-
             while (true)
             {
                 if (bt.HasNewResults())
@@ -99,7 +97,7 @@ namespace IntegratedCV_AI
                     // add several positions. An empty list adds none.
                     foreach (PointF p in balls)
                     {
-                        pbt.AddNewPosition((double)p.X, (double)p.Y);
+                        pbt.AddNewPosition(p.X, p.Y);
                     }
 
                     // Row 0 holds the banner, so the status line is always redrawn in place on row
@@ -166,16 +164,16 @@ namespace IntegratedCV_AI
                     // skipped for that pass.
                     if (ball != null)
                     {
-                        PointF pOld = new PointF((float)ball.X, (float)(ball.Y));
+                        PointF pOld = new PointF((float)ball.X, (float)ball.Y);
                         PointF p = translateCoords(pOld);
                         image.Draw(new CircleF(p, 15), PhysicsTrackingColor, 1);
-                        MCvFont threeWay = new MCvFont(Emgu.CV.CvEnum.FONT.CV_FONT_HERSHEY_PLAIN, 1.0, 1.0);
+                        MCvFont font = new MCvFont(Emgu.CV.CvEnum.FONT.CV_FONT_HERSHEY_PLAIN, 1.0, 1.0);
                         // The label shows the unmapped model coordinates divided by 100, while the
                         // circle is drawn at the translated image position.
                         string distString = string.Format("{0:00.0},{1:00.0}", pOld.X / 100.0, pOld.Y / 100.0);
                         // The label is offset so that it sits below the 15-pixel circle, roughly
                         // centred on it.
-                        image.Draw(distString, ref threeWay, new Drawing.Point((int)(p.X-10), (int)(p.Y+30)), PhysicsTrackingColor);
+                        image.Draw(distString, ref font, new Drawing.Point((int)(p.X-10), (int)(p.Y+30)), PhysicsTrackingColor);
                     }
                 }
 
@@ -212,8 +210,6 @@ namespace IntegratedCV_AI
                     // at full speed.
                     System.Threading.Thread.Sleep(5);
                 }
-
-                tick++;
             }
         }
 
