@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
-# Stand-in for the robot's AVR: a pseudo-terminal linked as COM4 in program 003's directory, whose
-# far end sends every byte back. Runs the program there with modemlines.so preloaded, then ends it.
+# Stand-in for the robot's AVR: a pseudo-terminal linked as COM4 in SeniorDesignSocketPing's
+# directory, whose far end sends every byte back. Runs the program there with modemlines.so
+# preloaded, then ends it.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
-cd "$here/../../003_SeniorDesignSocketPing"
+cd "$here/../../SeniorDesignSocketPing"
 [ -f "$here/modemlines.so" ] || gcc -shared -fPIC -o "$here/modemlines.so" "$here/modemlines.c" -ldl
 rm -f COM4
 socat pty,raw,echo=0,link=COM4 exec:cat &
