@@ -108,8 +108,7 @@ namespace IntegratedCV_AI
 
                     // calculate the rolling FPS average
                     double fps = bt.AverageFps;
-                    ConsoleColor c = getFpsColor(fps, DebugCV);
-                    Console.ForegroundColor = c;
+                    Console.ForegroundColor = getFpsColor(fps, DebugCV);
                     Console.Write("{0:00.0}", fps);
                     Console.ForegroundColor = ConsoleColor.White;
                     Console.Write("/");
@@ -118,22 +117,19 @@ namespace IntegratedCV_AI
                     // fps. On the first pass the elapsed time can be zero, which gives infinity or
                     // NaN.
                     double overallFps = bt.NumAssignedToProcessFrames * 1000.0 / (Environment.TickCount - startTime);
-                    c = getFpsColor(overallFps, DebugCV);
-                    Console.ForegroundColor = c;
+                    Console.ForegroundColor = getFpsColor(overallFps, DebugCV);
                     Console.Write("{0:00.0}", overallFps);
 
                     // calculate the rolling delay average
                     Console.ForegroundColor = ConsoleColor.White;
                     Console.Write(", Lag: ");
                     double delay = bt.AverageRunLength;
-                    c = getDelayColor(delay, DebugCV);
-                    Console.ForegroundColor = c;
+                    Console.ForegroundColor = getDelayColor(delay, DebugCV);
                     Console.Write("{0:000}", delay);
                     Console.ForegroundColor = ConsoleColor.White;
                     Console.Write("/");
                     double runtime = bt.AvergeRunTime;
-                    c = getDelayColor(runtime, DebugCV);
-                    Console.ForegroundColor = c;
+                    Console.ForegroundColor = getDelayColor(runtime, DebugCV);
                     Console.Write("{0:000}", runtime);
                     Console.ForegroundColor = ConsoleColor.White;
                     // The trailing spaces overwrite leftovers from a longer previous line, because
